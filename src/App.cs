@@ -17,7 +17,6 @@ using Material = UnityEngine.Material;
 using Screen = UnityEngine.Screen;
 
 using IxMilia.Stl;
-using GCodeParse;
 
 /// <summary>
 /// Scene controller for the print bed: loads meshes, switches between the model view and the sliced
