@@ -398,8 +398,7 @@ public class App : MonoBehaviour {
 
     /// <summary>
     /// Gives up control every 3 layers to keep the UI responsive, and the slider follows the top
-    /// layer as it grows. A remainder of 1 or 2 layers at the end is added to the list without
-    /// updating the slider.
+    /// layer as it grows, up to the last layer.
     /// </summary>
     IEnumerator LoadGCode(string gcodefile)
     {
@@ -407,10 +406,12 @@ public class App : MonoBehaviour {
         using (var sr = File.OpenText(gcodefile))
         {
             var count = 0;
-            foreach (var layer in GCodeFile.Load(sr))
+            var layers = GCodeFile.Load(sr).GetEnumerator();
+            for (var more = layers.MoveNext(); more;)
             {
-                gcodeRenderer.layers.Add(layer);
-                if (++count == 3)
+                gcodeRenderer.layers.Add(layers.Current);
+                more = layers.MoveNext();
+                if (++count == 3 || !more)
                 {
                     count = 0;
                     // The extra 0.5 lets the slider reach the last whole layer after FloorToInt.

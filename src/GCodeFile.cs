@@ -29,8 +29,8 @@ public class GCodeFile
     }
 
     /// <summary>
-    /// A layer is yielded only when the next ;LAYER marker appears, so the final layer of the file
-    /// is never returned.
+    /// A layer is yielded when the next ;LAYER marker appears, and the final layer at the end of the
+    /// file.
     /// </summary>
     public static IEnumerable<IEnumerable<LayerPath>> Load(StreamReader reader)
     {
@@ -54,12 +54,9 @@ public class GCodeFile
         while (true)
         {
             var line = reader.ReadLine();
-            if (line == null)
-            {
-                yield break;
-            }
 
-            var m = reLayer.Match(line);
+            // The end of the file closes the last layer as a marker would.
+            var m = reLayer.Match(line ?? ";LAYER:-1");
             if (m != null && m.Success)
             {
                 if (layer != null && layer.Count > 0)
@@ -90,6 +87,10 @@ public class GCodeFile
                     {
                         yield return layer;
                     }
+                }
+                if (line == null)
+                {
+                    yield break;
                 }
 
                 layer = new List<LayerPath>();

@@ -383,6 +383,9 @@ public class SliceProfile
         // supportType). Without it, keys from an earlier adhesion mode would still be emitted.
         m_mapSettings.Clear();
         m_mapSettings["layerThickness"] = (int)((double)m_mapProfile["layer_height"].Value * 1000.0);
+        // A non-positive layer thickness is replaced by 1000 in the emitted options, before
+        // fanFullOnLayerNr below divides by it.
+        if (m_mapSettings["layerThickness"] <= 0) m_mapSettings["layerThickness"] = 1000;
         // A bottom thickness of 0 or less falls back to the normal layer height, so with the
         // defaults this is 300.
         m_mapSettings["initialLayerThickness"] = (double)m_mapProfile["bottom_thickness"].Value > 0.0 ? (int)((double)m_mapProfile["bottom_thickness"].Value * 1000.0) : (int)((double)m_mapProfile["layer_height"].Value * 1000.0);
@@ -500,9 +503,6 @@ public class SliceProfile
             m_mapSettings["skirtLineCount"] = (int)m_mapProfile["skirt_line_count"].Value;
             m_mapSettings["skirtMinLength"] = (int)((double)m_mapProfile["skirt_minimal_length"].Value * 1000.0);
         }
-
-        // A non-positive layer thickness is replaced by 1000 in the emitted options.
-        if (m_mapSettings["layerThickness"] <= 0) m_mapSettings["layerThickness"] = 1000;
 
         m_mapSettings["posx"] = m_fPrintPosX * 1000;
         m_mapSettings["posy"] = m_fPrintPosY * 1000;

@@ -58,6 +58,14 @@ public class ProfileTests
     }
 
     [Fact]
+    public void ZeroLayerHeightSlicesWithOneMillimetre()
+    {
+        var options = Options(With(("layer_height", 0.0), ("bottom_thickness", 0.0)));
+        Assert.Equal(("1000", "0"), (options["layerThickness"], options["initialLayerThickness"]));
+        Assert.Equal("1", options["fanFullOnLayerNr"]);
+    }
+
+    [Fact]
     public void StartCodeCarriesTheTemperaturesAndPosition()
     {
         var profile = new SliceProfile();
