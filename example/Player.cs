@@ -236,6 +236,7 @@ public static class Player
         machines.machineRoot = Panel("Machines", machines.transform);
         machines.materialRoot = Panel("Materials", machines.transform);
         machines.itemPrefab = item;
+        Button("Close", machines.transform, machines.Hide);
 
         // The layer preview.
         app.sliceRoot = Panel("SliceRoot", canvas).gameObject;

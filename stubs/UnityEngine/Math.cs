@@ -84,9 +84,9 @@ namespace UnityEngine
             get
             {
                 var m = Matrix4x4.Rotate(this);
-                float sx = Mathf.Clamp(-m[1, 2], -1, 1);
-                float ax = (float)Math.Asin(sx), ay, az;
-                if (Math.Abs(sx) < 0.99999f)
+                var cx = Math.Sqrt(m[1, 0] * m[1, 0] + m[1, 1] * m[1, 1]);
+                float ax = (float)Math.Atan2(-m[1, 2], cx), ay, az;
+                if (cx > 1e-4)
                 {
                     ay = (float)Math.Atan2(m[0, 2], m[2, 2]);
                     az = (float)Math.Atan2(m[1, 0], m[1, 1]);
