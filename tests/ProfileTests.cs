@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class ProfileTests
 {
     static Dictionary<string, string> Options(SliceProfile profile) =>

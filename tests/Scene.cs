@@ -4,6 +4,10 @@ using System.Linq;
 using System.Text.Json;
 using IxMilia.Stl;
 using UnityEngine;
+using Xunit;
+
+// The scene and the engine are one per process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Loads the player's scene for each test and drives it with typed commands, as the start command
