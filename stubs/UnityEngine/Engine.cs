@@ -219,7 +219,7 @@ namespace UnityEngine
             var field = go.GetComponent<InputField>();
             var tmp = go.GetComponent<TMP_InputField>();
             if (field == null && tmp == null) throw new ArgumentException(go.name + " is no input field");
-            if (!(field?.interactable ?? tmp.interactable)) return;
+            if (!(field?.interactable ?? tmp.interactable) || (field?.readOnly ?? tmp.readOnly)) return;
             InputField.focused = (Object)field ?? tmp;
             if (text.Length == 0) Guard(() => { if (field != null) field.text = ""; else tmp.text = ""; });
             for (int i = 0; i < text.Length; i++)
@@ -252,8 +252,8 @@ namespace UnityEngine
                         case TMP_InputField f: parts.Add("[field " + f.text + "]"); break;
                         case Toggle t: parts.Add(t.isOn ? "[on]" : "[off]"); break;
                         case Slider s: parts.Add("[slider " + s.value + " of " + s.minValue + ".." + s.maxValue + "]"); break;
-                        case TMP_Dropdown d: parts.Add("[dropdown " + (d.value < d.options.Count ? d.options[d.value].text : "") + "]"); break;
-                        case RawImage r when r.texture != null: parts.Add("[image " + r.texture.name + "]"); break;
+                        case TMP_Dropdown d: parts.Add("[dropdown " + (d.value >= 0 && d.value < d.options.Count ? d.options[d.value].text : "") + "]"); break;
+                        case RawImage r when r.texture is Texture2D: parts.Add("[image " + r.texture.name + "]"); break;
                         case MeshFilter m when m.mesh != null: parts.Add("[part " + m.mesh.vertices.Length + " vertices at " + m.transform.position + "]"); break;
                         case Button _: parts.Add("[button]"); break;
                     }

@@ -28,7 +28,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
@@ -131,7 +130,6 @@ namespace UnityEngine
     {
         N.Matrix4x4 t;
         Matrix4x4(N.Matrix4x4 t) { this.t = t; }
-        public static Matrix4x4 identity => new Matrix4x4(N.Matrix4x4.Identity);
         public float this[int row, int column] => t[column, row];
         public static Matrix4x4 Translate(Vector3 v) => new Matrix4x4(N.Matrix4x4.CreateTranslation(v.Num));
         public static Matrix4x4 Rotate(Quaternion q) => new Matrix4x4(N.Matrix4x4.CreateFromQuaternion(q.Num));

@@ -115,8 +115,6 @@ namespace UnityEngine
                 AddComponent(t);
         }
 
-        public GameObject() : this("New Game Object") { }
-
         public Transform transform => (Transform)components[0];
         public bool activeSelf => m_Active;
         public bool activeInHierarchy => m_Active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
