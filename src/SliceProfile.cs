@@ -50,10 +50,10 @@ public class SliceProfile
                     new PropertyItem {Name="print_speed",DisplayName=10009,Type=typeof(int),Value=0,Minimum=1,Maximum=200},
                     new PropertyItem {Name="travel_speed",DisplayName=10010,Type=typeof(int),Value=0,Minimum=1,Maximum=200},
                     new PropertyItem {Name="bottom_layer_speed",DisplayName=10011,Type=typeof(int),Value=0,Minimum=1,Maximum=200},
-                    new PropertyItem {Name="infill_speed",DisplayName=10012,Type=typeof(int),Value=0,Minimum=1,Maximum=200},
-                    new PropertyItem {Name="solidarea_speed",DisplayName=10013,Type=typeof(int),Value=0,Minimum=1,Maximum=200},
-                    new PropertyItem {Name="inset0_speed",DisplayName=10014,Type=typeof(int),Value=0,Minimum=1,Maximum=200},
-                    new PropertyItem {Name="insetx_speed",DisplayName=10015,Type=typeof(int),Value=0,Minimum=1,Maximum=200}
+                    new PropertyItem {Name="infill_speed",DisplayName=10012,Type=typeof(int),Value=0,Minimum=0,Maximum=200},
+                    new PropertyItem {Name="solidarea_speed",DisplayName=10013,Type=typeof(int),Value=0,Minimum=0,Maximum=200},
+                    new PropertyItem {Name="inset0_speed",DisplayName=10014,Type=typeof(int),Value=0,Minimum=0,Maximum=200},
+                    new PropertyItem {Name="insetx_speed",DisplayName=10015,Type=typeof(int),Value=0,Minimum=0,Maximum=200}
                 }
             },
             {

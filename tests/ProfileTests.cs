@@ -56,6 +56,17 @@ public class ProfileTests
     }
 
     [Fact]
+    public void ZeroSpeedsUseThePrintSpeed()
+    {
+        var options = Options(new SliceProfile());
+        foreach (var name in new[] { "infillSpeed", "inset0Speed", "insetXSpeed", "skinSpeed" })
+        {
+            Assert.Equal(options["printSpeed"], options[name]);
+        }
+        Assert.Equal("30", Options(With(("inset0_speed", 30)))["inset0Speed"]);
+    }
+
+    [Fact]
     public void ZeroLayerHeightSlicesWithOneMillimetre()
     {
         var options = Options(With(("layer_height", 0.0), ("bottom_thickness", 0.0)));
