@@ -271,7 +271,8 @@ public static class Player
     }
 
     /// <summary>
-    /// Runs one command, then a frame; true on quit.
+    /// Runs one command, then the frames of a fifth of a second, the least time a person takes
+    /// between two actions; true on quit.
     /// </summary>
     public static bool Execute(string line)
     {
@@ -293,7 +294,7 @@ public static class Player
                 case "type": Engine.Type(Named(Middle()), words.Last()); break;
                 case "set": Set(Named(Middle()), words.Last()); break;
                 case "drop": Platform.AcceptFile(words.Skip(1).ToArray()); break;
-                case "frames": for (int i = 1; i < int.Parse(words[1]); i++) Engine.Frame(); break;
+                case "frames": for (int i = 0; i < int.Parse(words[1]); i++) Engine.Frame(); break;
                 case "wait": for (int i = 0; Engine.Busy && i < 100000; i++) Engine.Frame(); break;
                 case "screen": Engine.PrintScreen(Console.Out); break;
                 case "quit": return true;
@@ -304,7 +305,7 @@ public static class Player
         {
             Debug.LogError(e.Message);
         }
-        Engine.Frame();
+        for (int i = 0; i < Math.Max(1, Application.targetFrameRate / 5); i++) Engine.Frame();
         return false;
     }
 }

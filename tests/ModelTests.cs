@@ -57,12 +57,12 @@ public class ModelTests : Scene
     public void FieldsButtonsAndTheHandleMoveTheModel()
     {
         OpenAndSelect(Cube("a"));
-        Run("type MoveEditor/X 10", "frames 2", "click MoveEditor/Y/Up", "click MoveEditor/Y/Up", "click MoveEditor/Z/Down");
+        Run("type MoveEditor/X 10", "click MoveEditor/Y/Up", "click MoveEditor/Y/Up", "click MoveEditor/Z/Down");
         Assert.Equal(new Vector3(10, 2, -1), Selected.localPosition);
         Run("click MoveEditor/Reset");
         Assert.Equal(Vector3.zero, Selected.localPosition);
 
-        Run("mouse 600 360", "press 0 View", "mouse 650 360", "frames 3", "release 0 View", "frames 2");
+        Run("mouse 600 360", "press 0 View", "mouse 650 360", "release 0 View");
         var moved = Selected.localPosition;
         Assert.True(new Vector2(moved.x, moved.y).magnitude > 10 && System.Math.Abs(moved.z) < 0.01f, moved.ToString());
         Assert.Equal(moved.x.ToString("F2"), Get<UnityEngine.UI.InputField>("MoveEditor/X").text);
@@ -72,13 +72,13 @@ public class ModelTests : Scene
     public void FieldsAndARingRotateTheModel()
     {
         OpenAndSelect(Cube("a"));
-        Run("click Rotate", "type RotateEditor/Z 90", "frames 2", "type RotateEditor/X -30", "frames 2");
+        Run("click Rotate", "type RotateEditor/Z 90", "type RotateEditor/X -30");
         Near(new Vector3(330, 0, 90), Selected.localEulerAngles);
         Assert.Equal("330.00", Get<UnityEngine.UI.InputField>("RotateEditor/X").text);
         Run("click RotateEditor/Reset");
         Assert.Equal(Quaternion.identity, Selected.localRotation);
 
-        Run("click ViewTop", "mouse 600 438", "press 0 View", "mouse 688 350", "frames 3", "release 0 View", "frames 2");
+        Run("click ViewTop", "mouse 600 438", "press 0 View", "mouse 688 350", "release 0 View");
         var turned = Selected.localRotation * Vector3.right;
         Assert.Equal(0, turned.z, 3);
         Assert.InRange(System.Math.Abs(turned.y), 0.98f, 1);
@@ -88,10 +88,10 @@ public class ModelTests : Scene
     public void FactorsSizesLockResetAndMaxScaleTheModel()
     {
         OpenAndSelect(Cube("a"));
-        Run("click Scale", "frames 3", "type ScaleEditor/X 2", "frames 2", "type ScaleEditor/SizeY 50", "frames 2");
+        Run("click Scale", "type ScaleEditor/X 2", "type ScaleEditor/SizeY 50");
         Assert.Equal(new Vector3(2, 2.5f, 1), Selected.localScale);
         Assert.Equal("40.00", Get<UnityEngine.UI.InputField>("ScaleEditor/SizeX").text);
-        Run("click LockScale", "type ScaleEditor/Z 3", "frames 2");
+        Run("click LockScale", "type ScaleEditor/Z 3");
         Assert.Equal(Vector3.one * 3, Selected.localScale);
         Run("click ScaleEditor/Reset");
         Assert.Equal(Vector3.one, Selected.localScale);
@@ -144,9 +144,9 @@ public class ModelTests : Scene
     public void TheMouseAndTheViewButtonsMoveTheCamera()
     {
         var stage = Engine.Find("Stage").transform;
-        Run("click ViewFront", "mouse 600 350", "press 1 View", "mouse 630 350", "frames 2", "release 1 View");
+        Run("click ViewFront", "mouse 600 350", "press 1 View", "mouse 630 350", "release 1 View");
         Near(new Vector3(0, 330, 0), stage.localEulerAngles);
-        Run("press 2 View", "mouse 640 360", "frames 2", "release 2 View");
+        Run("press 2 View", "mouse 640 360", "release 2 View");
         Assert.Equal(new Vector3(10, 10, 0), stage.localPosition);
         var scale = stage.localScale.x;
         Run("scroll 10");

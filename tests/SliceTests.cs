@@ -58,8 +58,10 @@ public class SliceTests : Scene
         Assert.Equal("10", Get<TMPro.TMP_InputField>(Editor(10005, "Text")).text);
         Assert.Equal("20", Get<TMPro.TMP_InputField>(Editor(10019, "Text")).text);
 
-        Run($"type {Editor(10005, "Text")} 0.5", "click StartCustom", "wait");
+        Assert.Equal("0", Get<TMPro.TMP_InputField>(Editor(10014, "Text")).text);
+        Run($"type {Editor(10005, "Text")} 0.5", $"type {Editor(10009, "Text")} 80", $"type {Editor(10014, "Text")} 30", "click StartCustom", "wait");
         Assert.Equal(40, LayerMarkers());
+        foreach (var option in new[] { "printSpeed=80", "inset0Speed=30", "insetXSpeed=80" }) Assert.Contains(option, Log.ToString());
     }
 
     [Fact]
@@ -95,9 +97,9 @@ public class SliceTests : Scene
         Slice("Fast");
         var renderer = Get<GCodeRenderer>("ModelCamera");
         Assert.Equal(LayerMarkers(), renderer.layers.Count);
-        Run("set Layer 5", "frames 1");
+        Run("set Layer 5");
         Assert.Contains($"GL: {renderer.layers.Take(6).Sum(l => l.Count())} strips", Screen());
-        Run("click Single", "frames 1");
+        Run("click Single");
         Assert.Contains($"GL: {renderer.layers[5].Count()} strips", Screen());
         Run("click Back");
         Assert.False(Engine.Find("SliceRoot").activeSelf);

@@ -84,5 +84,8 @@ public class StartTests : Scene
         Run("hover Save");
         Assert.Equal(Color.white, Get<RawImage>("Open").color);
         Assert.NotEqual(Color.white, Get<RawImage>("Save").color);
+        Run("click Delete");
+        Assert.Equal(Color.white, Get<RawImage>("Save").color);
+        Assert.NotEqual(Color.white, Get<RawImage>("Delete").color);
     }
 }

@@ -143,19 +143,13 @@ namespace UnityEngine
         }
 
         /// <summary>An object by name, by the text it shows, or by a path A/B whose parts are names
-        /// or shown texts of an object and its parents; active objects come first.</summary>
+        /// or shown texts of an object and its parents (a part may hold a /); active objects come
+        /// first.</summary>
         public static GameObject Find(string name)
         {
-            var parts = name.Split('/');
-            bool Matches(GameObject g, string part) => g.name == part || ShownText(g) == part;
-            bool PathMatches(GameObject g)
-            {
-                var t = g.transform;
-                for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
-                    if (t == null || !Matches(t.gameObject, parts[i])) return false;
-                return true;
-            }
-            var found = Everything().Where(PathMatches).ToList();
+            bool PathMatches(Transform t, string path) => t != null && new[] { t.name, ShownText(t.gameObject) }.Any(part => part != null &&
+                (path == part || path.EndsWith("/" + part) && PathMatches(t.parent, path.Substring(0, path.Length - part.Length - 1))));
+            var found = Everything().Where(g => PathMatches(g.transform, name)).ToList();
             return found.FirstOrDefault(g => g.activeInHierarchy) ?? found.FirstOrDefault();
         }
 
@@ -178,17 +172,20 @@ namespace UnityEngine
         public static void MoveMouse(float x, float y) => Input.mousePosition = new Vector3(x, y, 0);
         public static void Scroll(float delta) => Input.scrollDelta = new Vector2(0, delta);
 
+        /// <summary>Presses on the object; the pointer first moves onto it.</summary>
         public static void Press(int button, GameObject go)
         {
+            if (go != hovered) Hover(go);
             Input.buttons[button] = true;
             pressed = go;
             Dispatch<IPointerDownHandler>(go, h => h.OnPointerDown(Pointer(button)));
         }
 
         /// <summary>A release on the pressed object is a click on the first Button or Toggle up
-        /// the hierarchy.</summary>
+        /// the hierarchy; the pointer first moves onto the object.</summary>
         public static void Release(int button, GameObject go)
         {
+            if (go != hovered) Hover(go);
             Input.buttons[button] = false;
             Dispatch<IPointerUpHandler>(go, h => h.OnPointerUp(Pointer(button)));
             if (go != pressed || button != 0) return;
