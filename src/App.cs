@@ -49,6 +49,7 @@ public class App : MonoBehaviour {
     public Language langContent;
 
     Coroutine loadGCode;
+    IEnumerator loadGCodeRoutine;
 
     void Awake() {
         Instance = this;
@@ -219,12 +220,13 @@ public class App : MonoBehaviour {
 
 	/// <summary>
 	/// Stops any G-code load still in progress before the layers are cleared, so the coroutine
-	/// cannot keep adding to a cleared list.
+	/// cannot keep adding to a cleared list; disposing it closes its file.
 	/// </summary>
 	public void QuitSlice() {
         if(loadGCode != null)
         {
             StopCoroutine(loadGCode);
+            ((IDisposable)loadGCodeRoutine).Dispose();
             loadGCode = null;
         }
 
@@ -392,7 +394,7 @@ public class App : MonoBehaviour {
             // The X offset is negated here while Y is kept as is, to line the G-code frame up with
             // the bed.
             gcodeRenderer.modelOffset = new Vector3(-center.x, center.y, 0);
-            loadGCode = StartCoroutine(LoadGCode(gcodefile));
+            loadGCode = StartCoroutine(loadGCodeRoutine = LoadGCode(gcodefile));
         }
 	}
 

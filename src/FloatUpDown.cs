@@ -45,11 +45,12 @@ public class FloatUpDown : MonoBehaviour {
         }
     }
 
+    // An empty or partly typed field steps from 0.
     public void OnUpCLick() {
-		value += step;
+		value = (float.TryParse(input.text, out var v) ? v : 0) + step;
 	}
 
 	public void OnDownCLick() {
-		value -= step;
+		value = (float.TryParse(input.text, out var v) ? v : 0) - step;
 	}
 }

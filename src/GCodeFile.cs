@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Vector3 = System.Numerics.Vector3;
@@ -100,8 +101,8 @@ public class GCodeFile
             m = reType.Match(line);
             if (m != null && m.Success)
             {
-                // Throws KeyNotFoundException for a type name not listed in the table.
-                layer.Add(new LayerPath() { Type = typeStrTable[m.Groups[1].Value]});
+                // A type name not listed in the table is drawn as First, the type a layer starts with.
+                layer.Add(new LayerPath() { Type = typeStrTable.TryGetValue(m.Groups[1].Value, out var type) ? type : PathType.First });
 
             }
 
@@ -110,14 +111,14 @@ public class GCodeFile
             {
                 var groups = m.Groups;
                 float f;
-                if (float.TryParse(groups[4].Value, out f))
+                if (float.TryParse(groups[4].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                 {
                     currentHeight = f;
                 }
                 // Each G0 move starts a new path with the current type, and later G1 points are
                 // added to it.
                 var path = new LayerPath(){ Type = layer.Last().Type};
-                var p = new Vector3(float.Parse(groups[1].Value), float.Parse(groups[2].Value), currentHeight);
+                var p = new Vector3(float.Parse(groups[1].Value, CultureInfo.InvariantCulture), float.Parse(groups[2].Value, CultureInfo.InvariantCulture), currentHeight);
                 path.Points.Add(p);
                 layer.Add(path);
             }
@@ -127,7 +128,7 @@ public class GCodeFile
             {
                 if (m.Success)
                 {
-                    var p = new Vector3(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value), currentHeight);
+                    var p = new Vector3(float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), currentHeight);
                     var last = layer.Last();
                     last.Points.Add(p);
                 }

@@ -30,6 +30,11 @@ public class GCodeRenderer : MonoBehaviour
         material.SetInt("_ZWrite", 0);
     }
 
+    void OnDestroy()
+    {
+        Destroy(material);
+    }
+
     static readonly Dictionary<GCodeFile.PathType, Color> m_mapColor = new Dictionary<GCodeFile.PathType, Color>()
     {
         { GCodeFile.PathType.First, new Color32(112, 200, 0, 255) },

@@ -3,8 +3,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// Swaps target's colour while the pointer is over it. On exit it restores the colour seen on
-/// enter.
+/// Swaps target's colour (this object's Graphic unless another is set) while the pointer is over
+/// it. On exit it restores the colour seen on enter.
 /// </summary>
 public class Hover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
@@ -14,7 +14,7 @@ public class Hover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
     void Awake()
     {
-        target = GetComponent<Graphic>();
+        if (target == null) target = GetComponent<Graphic>();
     }
 
     void IPointerEnterHandler.OnPointerEnter(PointerEventData eventData)

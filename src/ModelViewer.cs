@@ -43,6 +43,11 @@ public class ModelViewer : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     }
 
 
+    void OnDestroy()
+    {
+        Destroy(renderTexture);
+    }
+
     public Ray GetMouseRay(out bool inside)
     {
         RectTransform rt = GetComponent<RectTransform>();

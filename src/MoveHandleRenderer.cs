@@ -29,6 +29,11 @@ public class MoveHandleRenderer : MonoBehaviour
         material.SetInt("_ZTest", 0);
     }
 
+    void OnDestroy()
+    {
+        Destroy(material);
+    }
+
     void OnPostRender()
     {
         if (material == null || space == null || target == null || !Input.GetMouseButton(0))
@@ -47,9 +52,10 @@ public class MoveHandleRenderer : MonoBehaviour
         point2 = space.worldToLocalMatrix.MultiplyPoint(ray.origin + ray.direction * enter);
         // On the first frame of a press, the start position and start hit are recorded. Later
         // frames move target by the offset from that start, so the model does not jump to the
-        // cursor.
+        // cursor. A press outside the viewer starts no drag.
         if (!isPressed)
         {
+            if (!inside) return;
             isPressed = true;
             pos = target.localPosition;
             point1 = point2;

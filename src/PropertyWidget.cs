@@ -76,10 +76,10 @@ public class PropertyWidget : MonoBehaviour
     }
 
     /// <summary>
-    /// Bool is excluded because it has its own toggle editor; other primitives and DateTime can be
-    /// parsed from text.
+    /// Bool is excluded because it has its own toggle editor; other primitives, string, decimal and
+    /// DateTime can be parsed from text.
     /// </summary>
-    public bool IsStringType(Type type) => (type.IsPrimitive && type != typeof(bool)) || type == typeof(DateTime);
+    public bool IsStringType(Type type) => (type.IsPrimitive && type != typeof(bool)) || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime);
 
     protected virtual void OnPropertyChanged()
     {

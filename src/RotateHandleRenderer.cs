@@ -81,7 +81,7 @@ public class RotateHandleRenderer : MonoBehaviour
         {
             // The axis is frozen while the button is held so a drag that wanders off the ring
             // keeps rotating the same axis.
-            selectAxis = GetRotateType(worldRay, size);
+            selectAxis = inZoom ? GetRotateType(worldRay, size) : 0;
         }
         if (selectAxis != 0 && Input.GetMouseButton(0))
         {
@@ -102,9 +102,10 @@ public class RotateHandleRenderer : MonoBehaviour
                 var last = Vector3.ProjectOnPlane(lastPoint, dir);
                 var curr = Vector3.ProjectOnPlane(point2, dir);
                 // Applying the step since the previous frame, rather than since the press, lets
-                // the rotation accumulate smoothly.
+                // the rotation accumulate smoothly. The point is kept in the target's turned frame,
+                // where the next frame's ray is taken.
                 target.localRotation *= Quaternion.FromToRotation(last, curr);
-                lastPoint = point2;
+                lastPoint = Quaternion.Inverse(Quaternion.FromToRotation(last, curr)) * point2;
             }
         }
         else
@@ -112,6 +113,11 @@ public class RotateHandleRenderer : MonoBehaviour
             isPressed = false;
         }
         
+    }
+
+    void OnDestroy()
+    {
+        Destroy(material);
     }
 
     void OnPostRender()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
@@ -165,13 +166,11 @@ public class SliceProfile
         if ((int)m_mapProfile["print_bed_temperature"].Value < 30)
         {
             // The doubled braces produce a literal {print_time} for the engine to fill in. {0} is
-            // the nozzle temperature and {1} is the bed temperature. The bed is heated and waited
-            // on (M140/M190) before the nozzle (M104/M109), then the printer homes, resets Z,
-            // lifts, primes 10 units of filament and resets E.
+            // the nozzle temperature. Below 30 the bed is not heated: the nozzle is heated and
+            // waited on (M104/M109), then the printer homes, resets Z, lifts, primes 10 units of
+            // filament and resets E.
             strCommandStrings += string.Format(" -s \"{0}={1}\"", "startCode",
                 string.Format(";Print time: {{print_time}}\n"
-                + "M140 S{1}\r\n"
-                + "M190 S{1}\r\n"
                 + "M104 S{0}\r\n"
                 + "M109 S{0}\r\n"
                 + "G21\r\n"
@@ -192,6 +191,8 @@ public class SliceProfile
         }
         else
         {
+            // {1} is the bed temperature: the bed is heated and waited on (M140/M190) before the
+            // nozzle.
             strCommandStrings += string.Format(" -s \"{0}={1}\"", "startCode",
                 string.Format(";Print time: {{print_time}}\n"
                 + "M140 S{1}\r\n"
@@ -368,7 +369,7 @@ public class SliceProfile
             {
                 // ChangeType keeps each Value the exact declared type, which the unboxing casts in
                 // GenSettingMap require.
-                obj.Value = Convert.ChangeType(value, obj.Type);
+                obj.Value = Convert.ChangeType(value, obj.Type, CultureInfo.InvariantCulture);
             }
 
             Debug.Log("PROP: " + param + "=" + value + ", " + obj.Value + " (" + obj.Type.Name + ")");

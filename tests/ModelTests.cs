@@ -66,6 +66,8 @@ public class ModelTests : Scene
         var moved = Selected.localPosition;
         Assert.True(new Vector2(moved.x, moved.y).magnitude > 10 && System.Math.Abs(moved.z) < 0.01f, moved.ToString());
         Assert.Equal(moved.x.ToString("F2"), Get<UnityEngine.UI.InputField>("MoveEditor/X").text);
+        Run("mouse 1300 360", "press 0 TipTitle", "mouse 1350 360", "release 0 TipTitle");
+        Assert.Equal(moved, Selected.localPosition);
     }
 
     [Fact]

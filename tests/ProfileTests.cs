@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -72,6 +73,17 @@ public class ProfileTests
         var options = Options(With(("layer_height", 0.0), ("bottom_thickness", 0.0)));
         Assert.Equal(("1000", "0"), (options["layerThickness"], options["initialLayerThickness"]));
         Assert.Equal("1", options["fanFullOnLayerNr"]);
+    }
+
+    [Fact]
+    public void PresetsReadTheSameInEveryCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        var profile = new SliceProfile();
+        profile.LoadProfile(SliceMode.Fast);
+        CultureInfo.CurrentCulture = culture;
+        Assert.Equal("300", Options(profile)["layerThickness"]);
     }
 
     [Fact]
