@@ -104,8 +104,9 @@ public class RotateHandleRenderer : MonoBehaviour
                 // Applying the step since the previous frame, rather than since the press, lets
                 // the rotation accumulate smoothly. The point is kept in the target's turned frame,
                 // where the next frame's ray is taken.
-                target.localRotation *= Quaternion.FromToRotation(last, curr);
-                lastPoint = Quaternion.Inverse(Quaternion.FromToRotation(last, curr)) * point2;
+                var step = Quaternion.FromToRotation(last, curr);
+                target.localRotation *= step;
+                lastPoint = Quaternion.Inverse(step) * point2;
             }
         }
         else
