@@ -27,9 +27,9 @@ public class RotateHandleRenderer : MonoBehaviour
         Shader shader = Shader.Find("Hidden/Internal-Colored");
         material = new Material(shader);
         material.hideFlags = HideFlags.HideAndDontSave;
-        material.SetInt("_SrcBlend", 5);
-        material.SetInt("_DstBlend", 10);
-        material.SetInt("_Cull", 0);
+        material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+        material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+        material.SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Off);
         material.SetInt("_ZWrite", 0);
         // 101 points for 100 segments: the last point repeats the first so the line strip closes
         // the circle.

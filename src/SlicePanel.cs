@@ -84,11 +84,11 @@ public class SlicePanel : MonoBehaviour
         gameObject.SetActive(true);
         switch (index)
         {
-            case 0:
+            case PrintMode.OneKey:
                 togOneKey.isOn = true;
                 togCustom.isOn = false;
                 break;
-            case 1:
+            case PrintMode.Custom:
                 togOneKey.isOn = false;
                 togCustom.isOn = true;
                 break;
