@@ -11,18 +11,18 @@ public class ModelController : MonoBehaviour, IPointerDownHandler, IPointerUpHan
     public float speed = 1;
     public Transform target;
 
-    private bool isDraging;
+    private bool isDragging;
     private Vector2 lastpos;
 
     public void OnPointerDown(PointerEventData eventData)
     {
         lastpos = eventData.position;
-        isDraging = true;
+        isDragging = true;
     }
 
     public void OnPointerUp(PointerEventData eventData)
     {
-        isDraging = false;
+        isDragging = false;
     }
 
     void Update()
@@ -31,7 +31,7 @@ public class ModelController : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         // Mouse button 2(中键) 来平移对象
         if (Input.GetMouseButton(1))
         {
-            if (!isDraging)
+            if (!isDragging)
             {
                 return;
             }
@@ -47,7 +47,7 @@ public class ModelController : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         }
         else if (Input.GetMouseButton(2))
         {
-            if (!isDraging)
+            if (!isDragging)
             {
                 return;
             }
@@ -64,7 +64,7 @@ public class ModelController : MonoBehaviour, IPointerDownHandler, IPointerUpHan
         else
         {
             // With neither button held, the drag ends.
-            isDraging = false;
+            isDragging = false;
         }
 
         if (Input.mouseScrollDelta.y != 0)
