@@ -1,5 +1,5 @@
 /// <summary>
-/// How the print holds to the bed, in the order of SlicePanel.GetAderionIndex.
+/// How the print holds to the bed, in the order of SlicePanel.GetAdhesionIndex.
 /// </summary>
 public enum PlatformAdhesion
 {

@@ -151,11 +151,11 @@ public class SlicePanel : MonoBehaviour
             return 1;
     }
 
-    int GetAderionIndex(string strAdhersion)
+    int GetAdhesionIndex(string strAdhesion)
     {
-        if (strAdhersion == "Brim")
+        if (strAdhesion == "Brim")
             return 0;
-        else if (strAdhersion == "Raft")
+        else if (strAdhesion == "Raft")
             return 1;
         else
             return 2;
