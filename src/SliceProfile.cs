@@ -27,8 +27,8 @@ public class SliceProfile
 
     private double m_fNozzle_Size;
 
-    private int m_fPrintPosX;
-    private int m_fPrintPosY;
+    private int m_nPrintPosX;
+    private int m_nPrintPosY;
 
     /// <summary>
     /// Settings grouped under integer display-group keys. Names must be unique across all groups,
@@ -138,8 +138,8 @@ public class SliceProfile
     {
         InitProfile();
         m_fNozzle_Size = 0.4;
-        m_fPrintPosX = 50;
-        m_fPrintPosY = 50;
+        m_nPrintPosX = 50;
+        m_nPrintPosY = 50;
     }
 
     public Dictionary<string, IPropertyItem> GetProfileMap() { return m_mapProfile; }
@@ -233,7 +233,7 @@ public class SliceProfile
     /// The coordinates are truncated to whole units here and multiplied by 1000 when the options
     /// are generated.
     /// </summary>
-    public void SetPrintPos(double x, double y) { m_fPrintPosX = (int)x; m_fPrintPosY = (int)y; }
+    public void SetPrintPos(double x, double y) { m_nPrintPosX = (int)x; m_nPrintPosY = (int)y; }
 
     public IDictionary<int, PropertyItem[]> GetProfile()
     {
@@ -466,15 +466,15 @@ public class SliceProfile
         {
             m_mapSettings["sparseInfillLineDistance"] = (int)(100.0 * CalProfileEdgeWidth() * 1000.0 / nFill);
         }
-        PlatformAdhesion paltAdhesion = (PlatformAdhesion)m_mapProfile["platform_adhesion"].Value;
+        PlatformAdhesion platformAdhesion = (PlatformAdhesion)m_mapProfile["platform_adhesion"].Value;
         // Brim reuses the skirt with zero distance and brim_line_count lines. Raft disables the
         // skirt and adds the raft keys. Any other mode uses a normal skirt at skirt_gap.
-        if (paltAdhesion == PlatformAdhesion.Brim)
+        if (platformAdhesion == PlatformAdhesion.Brim)
         {
             m_mapSettings["skirtDistance"] = 0;
             m_mapSettings["skirtLineCount"] = (int)m_mapProfile["brim_line_count"].Value;
         }
-        else if (paltAdhesion == PlatformAdhesion.Raft)
+        else if (platformAdhesion == PlatformAdhesion.Raft)
         {
             m_mapSettings["skirtDistance"] = 0;
             m_mapSettings["skirtLineCount"] = 0;
@@ -505,8 +505,8 @@ public class SliceProfile
             m_mapSettings["skirtMinLength"] = (int)((double)m_mapProfile["skirt_minimal_length"].Value * 1000.0);
         }
 
-        m_mapSettings["posx"] = m_fPrintPosX * 1000;
-        m_mapSettings["posy"] = m_fPrintPosY * 1000;
+        m_mapSettings["posx"] = m_nPrintPosX * 1000;
+        m_mapSettings["posy"] = m_nPrintPosY * 1000;
 
         m_mapSettings["fixHorrible"] = 1;
     }
