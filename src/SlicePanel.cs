@@ -168,7 +168,7 @@ public class SlicePanel : MonoBehaviour
         m_pSliceWork.signal_SendPrintInfo += slot_ReceivePrintInfo;
     }
 
-    void UpdateProgressValue(int str, int cur, int total)
+    void UpdateProgressValue(int stage, int cur, int total)
     {
         UnityEngine.Debug.Log(Time.frameCount + "    " + cur + "/" + total);
 
