@@ -117,9 +117,9 @@ internal class ConfigureData {
 	}
 
 	#endregion
-    public IEnumerable<Machine> GetMachines() { return m_mapMachineSize; }
+    public IEnumerable<Machine> GetMachines() { return m_Machines; }
 
-	List<Machine> m_mapMachineSize = new List<Machine>();
+	List<Machine> m_Machines = new List<Machine>();
 	Dictionary<string, sMaterialTemperature> m_mapMaterialTemperature = new Dictionary<string, sMaterialTemperature>();
 
 	Machine m_CurrentMachine;
@@ -143,19 +143,19 @@ internal class ConfigureData {
 	}
 
 	bool LoadBasicMap() {
-		m_mapMachineSize.Clear ();
+		m_Machines.Clear ();
 		m_mapMaterialTemperature.Clear ();
 
 		var basicmap = XDocument.Parse (Resources.Load<TextAsset> ("Configure/basic").text);
         foreach (var p in basicmap.Root.Element("Machines").Elements("Machine"))
         {
             // Size is "x,y,z" parsed with the current culture; a missing part throws.
-            var str = p.Element("Size").Value.Split(',').Select((i) => { return float.Parse(i); }).ToArray();
-            m_mapMachineSize.Add(new Machine()
+            var xyz = p.Element("Size").Value.Split(',').Select((i) => { return float.Parse(i); }).ToArray();
+            m_Machines.Add(new Machine()
             {
                 nameid = Int32.Parse(p.Element("Name").Value),
                 icon = p.Element("Icon").Value,
-                size = new Vector3(str[0], str[1], str[2]),
+                size = new Vector3(xyz[0], xyz[1], xyz[2]),
                 materials = p.Element("Materials").Value.Split(',').ToArray()
             });
         }
