@@ -60,10 +60,10 @@ public class MachinePanel : MonoBehaviour
         }
         foreach (var mat in m.materials)
         {
-            var materialName = ConfigureData.Instance.GetMaterialTemperature(mat);
+            var material = ConfigureData.Instance.GetMaterialTemperature(mat);
             ItemWidget widget = Instantiate<ItemWidget>(itemPrefab, materialRoot);
-            widget.Show(materialName.m_Name, "Materials/" + materialName.m_Icon,
-                () => { OnSelectMaterial(materialName.m_ID); });
+            widget.Show(material.m_Name, "Materials/" + material.m_Icon,
+                () => { OnSelectMaterial(material.m_ID); });
         }
 
     }
