@@ -44,9 +44,9 @@ public class RotateHandleRenderer : MonoBehaviour
 
     /// <summary>
     /// Returns 1-3 for the first ring whose plane the ray hits within 10% of the ring radius, e.g.
-    /// 63 to 77 when the factor is 70; returns 0 if none.
+    /// 63 to 77 when the radius is 70; returns 0 if none.
     /// </summary>
-    static int GetRotateType(Ray ray, float mScreenFactor)
+    static int GetRotateType(Ray ray, float radius)
     {
         int ret = 0;
         for (int i = 0; i < 3 && ret == 0; ++i)
@@ -55,7 +55,7 @@ public class RotateHandleRenderer : MonoBehaviour
             if (plane.Raycast(ray, out float raydist))
             {
                 var p = ray.GetPoint(raydist);
-                var dis = p.magnitude / mScreenFactor;
+                var dis = p.magnitude / radius;
                 if (dis > 0.9f && dis < 1.1f)
                 {
                     ret = i + 1;
@@ -71,24 +71,24 @@ public class RotateHandleRenderer : MonoBehaviour
         {
             return;
         }
-        var worldRay = viewer.GetMouseRay(out var inZoom);
+        var ray = viewer.GetMouseRay(out var inside);
         var localtransform = target.worldToLocalMatrix;
         // The ray is moved into target-local space so the rings and their planes can be tested at
         // the origin with fixed axis normals.
-        worldRay.origin = localtransform.MultiplyPoint(worldRay.origin);
-        worldRay.direction = localtransform.MultiplyVector(worldRay.direction).normalized;
+        ray.origin = localtransform.MultiplyPoint(ray.origin);
+        ray.direction = localtransform.MultiplyVector(ray.direction).normalized;
         if (!isPressed)
         {
             // The axis is frozen while the button is held so a drag that wanders off the ring
             // keeps rotating the same axis.
-            selectAxis = inZoom ? GetRotateType(worldRay, size) : 0;
+            selectAxis = inside ? GetRotateType(ray, size) : 0;
         }
         if (selectAxis != 0 && Input.GetMouseButton(0))
         {
             var dir = NORMALS[selectAxis - 1];
             var plane = new Plane(dir, Vector3.zero);
-            plane.Raycast(worldRay, out float dist);
-            point2 = worldRay.GetPoint(dist).normalized;
+            plane.Raycast(ray, out float dist);
+            point2 = ray.GetPoint(dist).normalized;
             if (!isPressed)
             {
                 point1 = point2;
