@@ -390,10 +390,10 @@ public class App : MonoBehaviour {
             sliceRoot.SetActive (true);
             modelRoot.gameObject.SetActive(false);
             StlModel.Selected = null;
-            var center = ConfigureData.Instance.GetLayerModelOffset();
+            var offset = ConfigureData.Instance.GetLayerModelOffset();
             // The X offset is negated here while Y is kept as is, to line the G-code frame up with
             // the bed.
-            gcodeRenderer.modelOffset = new Vector3(-center.x, center.y, 0);
+            gcodeRenderer.modelOffset = new Vector3(-offset.x, offset.y, 0);
             loadGCode = StartCoroutine(loadGCodeRoutine = LoadGCode(gcodefile));
         }
 	}

@@ -23,13 +23,13 @@ public class ModelViewer : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         }
         if (target != null)
         {
-            var rd = target.GetPixelAdjustedRect().size;
+            var size = target.GetPixelAdjustedRect().size;
             // The render texture tracks the RawImage's pixel size. The old texture is destroyed
             // before a new one replaces it.
-            if (renderTexture == null || (int)rd.x != renderTexture.width || (int)rd.y != renderTexture.height)
+            if (renderTexture == null || (int)size.x != renderTexture.width || (int)size.y != renderTexture.height)
             {
                 Destroy(renderTexture);
-                renderTexture = new RenderTexture((int)rd.x, (int)rd.y, 1);
+                renderTexture = new RenderTexture((int)size.x, (int)size.y, 1);
                 modelCamera.targetTexture = renderTexture;
                 target.texture = renderTexture;
             }
