@@ -84,7 +84,6 @@ public class ModelScaleEditor : MonoBehaviour
         // away instead of in Update.
         if (lock_scale.isOn && StlModel.Selected != null)
         {
-            var b = StlModel.Selected.Bound;
             var v = value.value;
             StlModel.Selected.transform.localScale = new Vector3(v, v, v);
         }
