@@ -155,10 +155,9 @@ public class App : MonoBehaviour {
             // and rotated onto -Z, so that face ends up lying on the bed.
             if (selected.MarkFloor)
             {
-                var t = selected.transform.parent.worldToLocalMatrix.MultiplyVector(hit.normal);
-                var v = new Vector3(0, 0, -1);
+                var normal = selected.transform.parent.worldToLocalMatrix.MultiplyVector(hit.normal);
 
-                selected.transform.localRotation = Quaternion.FromToRotation(t, v) * selected.transform.localRotation;
+                selected.transform.localRotation = Quaternion.FromToRotation(normal, Vector3.back) * selected.transform.localRotation;
             }
         }
 
