@@ -273,11 +273,11 @@ public class SliceProfile
     void InitProfile()
     {
         m_mapProfile = new Dictionary<string, IPropertyItem>();
-        foreach (var item in profiles)
+        foreach (var group in profiles)
         {
-            foreach (var item2 in item.Value)
+            foreach (var property in group.Value)
             {
-                m_mapProfile[item2.Name] = item2;
+                m_mapProfile[property.Name] = property;
             }
         }
         // Each value below is boxed with the literal's type. The doubles are written with a
